@@ -87,7 +87,7 @@ namespace sat_ws
                 string NumeroAleatorio = new Random().Next(0, 1000000).ToString();
 
                 // When RFCDescargaCFDIComo is neither "E" nor "R", both paths stay empty.
-                // File.Create then throws and the catch stores state "8".
+                // File.Create then throws, and the catch's state "8" matches no side.
                 if (RFCDescargaCFDIComo == "E") { archivo = RutaDescarga + "\\" + RFCEmisor + "-ComoEmisor-"+NumeroAleatorio + ".zip"; }
                 if (RFCDescargaCFDIComo == "R") { archivo = RutaDescarga + "\\" + RFCEmisor + "-ComoReceptor-"+ NumeroAleatorio + ".zip"; }
 
@@ -109,11 +109,11 @@ namespace sat_ws
                 
                 File.Copy(ArchivoTemporal, archivo, true);
 
-                XMLSolicitudes.ActualizarSolicitudXML(IdSolicitudCFDIEmitidos, IdSolicitudCFDIRecibidos, "7", "Descarga exitosa","E", "",false);
+                XMLSolicitudes.ActualizarSolicitudXML(IdSolicitudCFDIEmitidos, IdSolicitudCFDIRecibidos, "7", "Descarga exitosa",RFCDescargaCFDIComo, "",false);
             }
             catch (Exception ex)
             {
-                XMLSolicitudes.ActualizarSolicitudXML(IdSolicitudCFDIEmitidos, IdSolicitudCFDIRecibidos, "8", "Error al realizar la descarga local","E","", false);
+                XMLSolicitudes.ActualizarSolicitudXML(IdSolicitudCFDIEmitidos, IdSolicitudCFDIRecibidos, "8", "Error al realizar la descarga local",RFCDescargaCFDIComo,"", false);
             }
         }
 
