@@ -42,7 +42,7 @@ namespace sat_ws
             _xml.ReadXml(Application.StartupPath + @"\ContenedorInternoCFDI\Archivos - Descomprimidos XML\" + RutaXML + ".procesado");
            
             Font _F_P12Bold = FontFactory.GetFont("Helvetica-Bold", 12);
-            Font _F_P12BoldBlanco = FontFactory.GetFont("Helvetica-Bold", 12, BaseColor.WHITE);
+            Font _F_P12BoldBlanco = FontFactory.GetFont("Helvetica-Bold", 12, BaseColor.White);
 
             Font _F_P10Regular = FontFactory.GetFont("Helvetica", 10);
             Font _F_P10Bold = FontFactory.GetFont("Helvetica-Bold", 10);
@@ -221,7 +221,7 @@ namespace sat_ws
             {
                 // Letter page with 25 pt margins on the left, right and top, and 60 pt at the
                 // bottom.
-                Document _Doc = new Document(PageSize.LETTER, 25, 25, 25, 60);
+                Document _Doc = new Document(PageSize.Letter, 25, 25, 25, 60);
 
                 _Doc.AddAuthor("Facturación Electrónica");
                 _Doc.AddCreator("Luis Herrera Soto");
@@ -243,7 +243,7 @@ namespace sat_ws
                 _PdfWriter.SetFullCompression();
                 _PdfWriter.ViewerPreferences = PdfWriter.PageModeUseNone;
                 _PdfWriter.PageEvent = _PageEvent;
-                _PdfWriter.SetPdfVersion(PdfWriter.PDF_VERSION_1_7);
+                _PdfWriter.SetPdfVersion(PdfWriter.PdfVersion17);
 
                 _Doc.Open();
 
@@ -306,8 +306,8 @@ namespace sat_ws
 
                 _Doc.Add(tt_enc_gen);
 
-                _Doc.Add(Chunk.NEWLINE);
-                _Doc.Add(Chunk.NEWLINE);
+                _Doc.Add(Chunk.Newline);
+                _Doc.Add(Chunk.Newline);
 
                 //-----------------------
                 //--- Tabla con los datos del Receptor y Emisor de la Factura
@@ -614,8 +614,8 @@ namespace sat_ws
                 rect.Bottom + 0f,
                 rect.Width - 0f,
                 rect.Height - 0f, 2f);
-            cb.SetColorStroke(BaseColor.WHITE);
-            cb.SetColorFill(iTextSharp.text.BaseColor.BLUE);
+            cb.SetColorStroke(BaseColor.White);
+            cb.SetColorFill(iTextSharp.text.BaseColor.Blue);
             cb.Stroke();
         }
     }
