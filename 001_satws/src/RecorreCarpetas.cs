@@ -38,7 +38,7 @@ namespace sat_ws
                 {
                     // The result is ignored. An archive that fails keeps its .zip name and is
                     // tried again on the next scan.
-                    Zip.descomprime(RutaOrigen.FullName + "\\" + archivo[i].ToString(), CarpetaDestino, extension);
+                    Zip.descomprime(RutaOrigen.FullName + "\\" + archivo[i].Name, CarpetaDestino, extension);
                 }
                 // GetDirectories is outside the try, so an access error here propagates to the
                 // caller.
@@ -72,7 +72,7 @@ namespace sat_ws
             {
                 for (int i = 0; i < Enumerable.Count(archivo); i++)
                 {
-                    String Archivo = RutaOrigen.FullName + "\\" + archivo[i].ToString();
+                    String Archivo = RutaOrigen.FullName + "\\" + archivo[i].Name;
                     CargaMetadatos.AgregaTxtAXML(Archivo);
                     // The rename runs only after loading returns. A file whose load throws keeps
                     // its name and stops the walk.
@@ -107,7 +107,7 @@ namespace sat_ws
             {
                 for (int i = 0; i < Enumerable.Count(archivo); i++)
                 {
-                    String Archivo = RutaOrigen.FullName + "\\" + archivo[i].ToString();
+                    String Archivo = RutaOrigen.FullName + "\\" + archivo[i].Name;
                     CargaCFDIXML.AgregaCFDIXMLAXML(Archivo);
                     File.Move(Archivo, Path.ChangeExtension(Archivo, ".xml.procesado"));
                 }
@@ -146,7 +146,7 @@ namespace sat_ws
                 for (int i = 0; i < Enumerable.Count(archivo); i++)
                 {
                     // The out values are recorded only when ValidaEstatus returns true.
-                    if (ValidaEstatusSATCFDI.ValidaEstatus(RutaOrigen.FullName + "\\" + archivo[i].ToString(), out estatus, out codigoEstatus, out esCancelable))
+                    if (ValidaEstatusSATCFDI.ValidaEstatus(RutaOrigen.FullName + "\\" + archivo[i].Name, out estatus, out codigoEstatus, out esCancelable))
                     { XMLValidacionesCFDIanteSAT.AgregarEstatusCFDI(estatus,codigoEstatus, esCancelable); }
                 }
                 foreach (System.IO.DirectoryInfo directorio in RutaOrigen.GetDirectories())

@@ -1,0 +1,32 @@
+// Proxy of the SAT's CFDI status query service (ConsultaCFDIService), in the shape a service
+// reference generates from its contract; the client reads its endpoint from the executable's config.
+using System.ServiceModel;
+using System.Xml.Serialization;
+
+namespace sat_ws.ConsultaCFDIService
+{
+    [ServiceContract(Namespace = "http://tempuri.org/", ConfigurationName = "ConsultaCFDIService.IConsultaCFDIService")]
+    public interface IConsultaCFDIService
+    {
+        [OperationContract(Action = "http://tempuri.org/IConsultaCFDIService/Consulta", ReplyAction = "*")]
+        [XmlSerializerFormat]
+        Acuse Consulta(string expresionImpresa);
+    }
+
+    public class ConsultaCFDIServiceClient : ClientBase<IConsultaCFDIService>, IConsultaCFDIService
+    {
+        public Acuse Consulta(string expresionImpresa)
+        {
+            return Channel.Consulta(expresionImpresa);
+        }
+    }
+
+    [XmlType(Namespace = "http://schemas.datacontract.org/2004/07/Sat.Cfdi.Negocio.ConsultaCfdi.Servicio")]
+    public class Acuse
+    {
+        public string CodigoEstatus { get; set; }
+        public string EsCancelable { get; set; }
+        public string Estado { get; set; }
+        public string EstatusCancelacion { get; set; }
+    }
+}
