@@ -14,11 +14,11 @@ using Xunit;
 /// Starts the stand-in SAT server (ServidorSAT.exe beside the tests, with its Datos) for the
 /// tests of the "SAT" collection, and stops it after them.
 /// </summary>
-public class ServidorSAT : IDisposable
+public class ServidorDePrueba : IDisposable
 {
     private readonly Process servidor;
 
-    public ServidorSAT()
+    public ServidorDePrueba()
     {
         servidor = Process.Start(new ProcessStartInfo("mono", "ServidorSAT.exe 18089") { WorkingDirectory = Comun.Base, UseShellExecute = false, RedirectStandardOutput = true });
         for (int i = 0; i < 100; i++)
@@ -35,7 +35,7 @@ public class ServidorSAT : IDisposable
 }
 
 [CollectionDefinition("SAT")]
-public class ColeccionSAT : ICollectionFixture<ServidorSAT> { }
+public class ColeccionSAT : ICollectionFixture<ServidorDePrueba> { }
 
 static class Comun
 {

@@ -162,6 +162,8 @@ namespace ComponentFactory.Krypton.Toolkit
 
     public class KryptonLabel : Label
     {
+        private LabelStyle estilo;
+
         public KryptonLabel()
         {
             AutoSize = true;
@@ -170,7 +172,8 @@ namespace ComponentFactory.Krypton.Toolkit
 
         public LabelValues Values { get; }
         public PaletteMode PaletteMode { get; set; }
-        public LabelStyle LabelStyle { get { return LabelStyle.BoldControl; } set { Font = new Font(Font, FontStyle.Bold); } }
+        // BoldControl, the only style used, is the bold control font.
+        public LabelStyle LabelStyle { get { return estilo; } set { estilo = value; Font = new Font(Font, FontStyle.Bold); } }
     }
 
     public class KryptonTextBox : Panel
