@@ -1,7 +1,7 @@
 // Proxy of the SAT's download service (DescargaMasivaTercerosService), in the shape a service
 // reference generates from its contract; the client reads its endpoint from the executable's config.
-// The reply carries its status in a SOAP header and the package in base64 in the body, so the
-// operation sends and reads the messages itself (see MONO-NOTES: Mono reads neither otherwise).
+// The reply carries its status in a SOAP header and the package in base64 in the body; the operation
+// sends and reads the messages itself, since Mono's typed message contracts read neither.
 using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
