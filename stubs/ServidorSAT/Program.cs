@@ -205,7 +205,7 @@ namespace ServidorSAT
         /// </summary>
         static IEnumerable<XElement> Coincidentes(Solicitud solicitud)
         {
-            return Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Datos"), "*.xml").Select(f => XDocument.Load(f).Root)
+            return Muestras()
                 .Where(c => solicitud.RfcEmisor != "" ? Rfc(c, "Emisor") == solicitud.RfcEmisor : Rfc(c, "Receptor") == solicitud.RfcReceptor)
                 .Where(c => (DateTime)c.Attribute("Fecha") >= solicitud.FechaInicial && (DateTime)c.Attribute("Fecha") <= solicitud.FechaFinal);
         }
@@ -247,7 +247,7 @@ namespace ServidorSAT
         static XElement Consulta(string expresionImpresa)
         {
             Dictionary<string, string> datos = expresionImpresa.TrimStart('?').Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
-            bool existe = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Datos"), "*.xml").Select(f => XDocument.Load(f).Root)
+            bool existe = Muestras()
                 .Any(c => Timbre(c, "UUID").Equals(datos["id"], StringComparison.OrdinalIgnoreCase) && Rfc(c, "Emisor") == datos["re"] &&
                           Rfc(c, "Receptor") == datos["rr"] && (decimal)c.Attribute("Total") == XmlConvert.ToDecimal(datos["tt"]));
             XNamespace a = "http://schemas.datacontract.org/2004/07/Sat.Cfdi.Negocio.ConsultaCfdi.Servicio";
@@ -257,6 +257,11 @@ namespace ServidorSAT
                 new XElement(a + "EsCancelable", existe ? "Cancelable sin aceptación" : ""),
                 new XElement(a + "Estado", existe ? "Vigente" : "No Encontrado"),
                 new XElement(a + "EstatusCancelacion", "")));
+        }
+
+        static IEnumerable<XElement> Muestras()
+        {
+            return Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Datos"), "*.xml").Select(f => XDocument.Load(f).Root);
         }
 
         static string Rfc(XElement comprobante, string nodo)
