@@ -6,8 +6,8 @@ using System.Xml.Linq;
 namespace sat_ws
 {
     /// <summary>
-    /// Keeps the metadata of the downloaded packages as XMLMetadatos.xml next to the executable,
-    /// one Metadato element per line of each .txt, its attributes named after the header's columns.
+    /// Keeps the metadata of the downloaded packages in XMLMetadatos.xml next to the executable, one Metadato element
+    /// per line of each .txt, its attributes named after the header's columns (Uuid~RfcEmisor~NombreEmisor~...).
     /// </summary>
     class CargaMetadatos
     {
@@ -17,26 +17,17 @@ namespace sat_ws
 
             if (!File.Exists(RutaXMLMetadatos))
             {
-                XDocument xNuevo = new XDocument(
-                                        new XDeclaration("1.0", "utf-8", "yes"),
-                                        new XElement("MetadatosDescargaMasivaSATCFDI33"));
-
-                xNuevo.Save(RutaXMLMetadatos);
+                new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new XElement("MetadatosDescargaMasivaSATCFDI33")).Save(RutaXMLMetadatos);
             }
 
             XDocument xDocument = XDocument.Load(RutaXMLMetadatos);
-
-            // The first line is the header: Uuid~RfcEmisor~NombreEmisor~... A line with fewer
-            // fields leaves the last attributes empty.
             string[] Lineas = File.ReadAllLines(RutaTxt);
             string[] Columnas = Lineas[0].Split('~');
-            foreach (string Linea in Lineas.Skip(1).Where(l => l.Trim().Length > 0))
+            foreach (string Linea in Lineas.Skip(1).Where(l => l.Trim() != ""))
             {
                 string[] Valores = Linea.Split('~');
-                xDocument.Element("MetadatosDescargaMasivaSATCFDI33").Add(new XElement("Metadato",
-                    Columnas.Select((c, i) => new XAttribute(c.Trim(), i < Valores.Length ? Valores[i].Trim() : ""))));
+                xDocument.Root.Add(new XElement("Metadato", Columnas.Select((c, i) => new XAttribute(c.Trim(), i < Valores.Length ? Valores[i].Trim() : ""))));
             }
-
             xDocument.Save(RutaXMLMetadatos);
         }
     }

@@ -7,26 +7,18 @@ namespace sat_ws
     class ValidaEstatusSATCFDI
     {
         /// <summary>
-        /// Asks the SAT's CFDI status query service for the CFDI in RutaXML, by issuer, receiver,
-        /// total and UUID. Returns false when the file cannot be read or the call fails.
+        /// Asks the SAT's CFDI status query service for the CFDI in RutaXML, by issuer, receiver, total and UUID.
+        /// Returns false when the file cannot be read or the call fails.
         /// </summary>
         public static bool ValidaEstatus(string RutaXML, out string Estatus, out string CodigoEstatus, out string EsCancelable)
         {
-            Estatus = "";
-            CodigoEstatus = "";
-            EsCancelable = "";
+            Estatus = CodigoEstatus = EsCancelable = "";
             try
             {
-                XNamespace cfdi = "http://www.sat.gob.mx/cfd/3";
-                XElement Comprobante = XDocument.Load(RutaXML).Root;
-                string ExpresionImpresa = "?re=" + Comprobante.Element(cfdi + "Emisor").Attribute("Rfc").Value +
-                    "&rr=" + Comprobante.Element(cfdi + "Receptor").Attribute("Rfc").Value +
-                    "&tt=" + Comprobante.Attribute("Total").Value +
-                    "&id=" + Comprobante.Descendants(XName.Get("TimbreFiscalDigital", "http://www.sat.gob.mx/TimbreFiscalDigital")).First().Attribute("UUID").Value;
-
-                sat_ws.ConsultaCFDIService.ConsultaCFDIServiceClient servicio = new sat_ws.ConsultaCFDIService.ConsultaCFDIServiceClient();
-                sat_ws.ConsultaCFDIService.Acuse acuse = servicio.Consulta(ExpresionImpresa);
-
+                XElement[] Nodos = XDocument.Load(RutaXML).Root.DescendantsAndSelf().ToArray();
+                Func<string, string, string> Valor = (Nodo, Atributo) => Nodos.First(n => n.Name.LocalName == Nodo).Attribute(Atributo).Value;
+                sat_ws.ConsultaCFDIService.Acuse acuse = new sat_ws.ConsultaCFDIService.ConsultaCFDIServiceClient().Consulta("?re=" + Valor("Emisor", "Rfc") +
+                    "&rr=" + Valor("Receptor", "Rfc") + "&tt=" + Valor("Comprobante", "Total") + "&id=" + Valor("TimbreFiscalDigital", "UUID"));
                 Estatus = acuse.Estado;
                 CodigoEstatus = acuse.CodigoEstatus;
                 EsCancelable = acuse.EsCancelable;

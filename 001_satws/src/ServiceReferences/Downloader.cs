@@ -1,7 +1,5 @@
-// Proxy of the SAT's download service (DescargaMasivaTercerosService), in the shape a service
-// reference generates from its contract; the client reads its endpoint from the executable's config.
-// The reply carries its status in a SOAP header and the package in base64 in the body; the operation
-// sends and reads the messages itself, since Mono's typed message contracts read neither.
+// Proxy of the SAT's download service; the endpoint is in the exe's config. The reply's status is a SOAP header and
+// its package base64 in the body: Mono's typed message contracts read neither, so the operation reads the messages.
 using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -47,16 +45,14 @@ namespace sat_ws.Downloader
     [XmlType(Namespace = "http://DescargaMasivaTerceros.sat.gob.mx")]
     public class PeticionDescargaMasivaTerceros
     {
-        [XmlElement(Namespace = "http://www.w3.org/2000/09/xmldsig#")] public SignatureType Signature { get; set; }
-        [XmlAttribute] public string IdPaquete { get; set; }
-        [XmlAttribute] public string RfcSolicitante { get; set; }
+        [XmlElement(Namespace = Xmldsig.Ns)] public SignatureType Signature;
+        [XmlAttribute] public string IdPaquete, RfcSolicitante;
     }
 
     [XmlRoot("respuesta", Namespace = "http://DescargaMasivaTerceros.sat.gob.mx")]
     public class RespuestaDescargaMasivaTerceros
     {
-        [XmlAttribute] public string CodEstatus { get; set; }
-        [XmlAttribute] public string Mensaje { get; set; }
+        [XmlAttribute] public string CodEstatus, Mensaje;
     }
 
     [XmlRoot(Namespace = "http://DescargaMasivaTerceros.sat.gob.mx")]
@@ -65,30 +61,13 @@ namespace sat_ws.Downloader
         public byte[] Paquete;
     }
 
-    [XmlType(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
-    public class SignatureType { public SignedInfoType SignedInfo; public byte[] SignatureValue; public KeyInfoType KeyInfo; }
-
-    [XmlType(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
-    public class SignedInfoType { public CanonicalizationMethodType CanonicalizationMethod; public SignatureMethodType SignatureMethod; public ReferenceType Reference; }
-
-    [XmlType(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
-    public class CanonicalizationMethodType { [XmlAttribute] public string Algorithm; }
-
-    [XmlType(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
-    public class SignatureMethodType { [XmlAttribute] public string Algorithm; }
-
-    [XmlType(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
-    public class ReferenceType { public DigestMethodType DigestMethod; public byte[] DigestValue; [XmlAttribute] public string URI; }
-
-    [XmlType(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
-    public class DigestMethodType { [XmlAttribute] public string Algorithm; }
-
-    [XmlType(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
-    public class KeyInfoType { public X509DataType X509Data; }
-
-    [XmlType(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
-    public class X509DataType { public X509IssuerSerialType X509IssuerSerial; public byte[] X509Certificate; }
-
-    [XmlType(Namespace = "http://www.w3.org/2000/09/xmldsig#")]
-    public class X509IssuerSerialType { public string X509IssuerName; public string X509SerialNumber; }
+    [XmlType(Namespace = Xmldsig.Ns)] public class SignatureType { public SignedInfoType SignedInfo; public byte[] SignatureValue; public KeyInfoType KeyInfo; }
+    [XmlType(Namespace = Xmldsig.Ns)] public class SignedInfoType { public CanonicalizationMethodType CanonicalizationMethod; public SignatureMethodType SignatureMethod; public ReferenceType Reference; }
+    [XmlType(Namespace = Xmldsig.Ns)] public class CanonicalizationMethodType { [XmlAttribute] public string Algorithm; }
+    [XmlType(Namespace = Xmldsig.Ns)] public class SignatureMethodType { [XmlAttribute] public string Algorithm; }
+    [XmlType(Namespace = Xmldsig.Ns)] public class ReferenceType { public DigestMethodType DigestMethod; public byte[] DigestValue; [XmlAttribute] public string URI; }
+    [XmlType(Namespace = Xmldsig.Ns)] public class DigestMethodType { [XmlAttribute] public string Algorithm; }
+    [XmlType(Namespace = Xmldsig.Ns)] public class KeyInfoType { public X509DataType X509Data; }
+    [XmlType(Namespace = Xmldsig.Ns)] public class X509DataType { public X509IssuerSerialType X509IssuerSerial; public byte[] X509Certificate; }
+    [XmlType(Namespace = Xmldsig.Ns)] public class X509IssuerSerialType { public string X509IssuerName, X509SerialNumber; }
 }
