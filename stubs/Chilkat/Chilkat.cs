@@ -14,58 +14,38 @@ namespace Chilkat
     {
         private X509Certificate certificado;
         private AsymmetricKeyParameter llave;
+        public string LastErrorText = "";
 
-        public string LastErrorText { get; private set; } = "";
-
-        /// <summary>
-        /// Loads a DER or PEM certificate.
-        /// </summary>
+        // A DER or PEM certificate.
         public bool LoadFromFile(string path)
         {
-            try
-            {
-                certificado = new X509CertificateParser().ReadCertificate(File.ReadAllBytes(path));
-                if (certificado == null) { LastErrorText = "El archivo no contiene un certificado: " + path; }
-                return certificado != null;
-            }
-            catch (Exception ex) { LastErrorText = ex.Message; return false; }
+            return Intenta(() => certificado = new X509CertificateParser().ReadCertificate(File.ReadAllBytes(path)) ?? throw new IOException("El archivo no contiene un certificado"));
         }
 
         public bool ExportCertPemFile(string path)
         {
-            try
-            {
-                using (StreamWriter sw = new StreamWriter(path)) { new PemWriter(sw).WriteObject(certificado); }
-                return true;
-            }
-            catch (Exception ex) { LastErrorText = ex.Message; return false; }
+            return Intenta(() => { using (StreamWriter sw = new StreamWriter(path)) new PemWriter(sw).WriteObject(certificado); });
         }
 
-        /// <summary>
-        /// Refuses a key whose modulus is not the certificate's.
-        /// </summary>
+        // Refuses a key whose modulus is not the certificate's.
         public bool SetPrivateKey(PrivateKey key)
         {
-            RsaPrivateCrtKeyParameters privada = key.Llave as RsaPrivateCrtKeyParameters;
-            RsaKeyParameters publica = certificado.GetPublicKey() as RsaKeyParameters;
-            if (privada == null || publica == null || !privada.Modulus.Equals(publica.Modulus))
-            {
-                LastErrorText = "La llave privada no corresponde al certificado";
-                return false;
-            }
-            llave = key.Llave;
-            return true;
+            return Intenta(() => llave = ((RsaKeyParameters)key.Llave).Modulus.Equals(((RsaKeyParameters)certificado.GetPublicKey()).Modulus) ? key.Llave : throw new ArgumentException("La llave privada no corresponde al certificado"));
         }
 
         public bool ExportToPfxFile(string path, string password, bool includeChain)
         {
-            try
+            return Intenta(() =>
             {
                 Pkcs12Store pfx = new Pkcs12StoreBuilder().SetUseDerEncoding(true).Build();
                 pfx.SetKeyEntry("FIEL", new AsymmetricKeyEntry(llave), new[] { new X509CertificateEntry(certificado) });
-                using (FileStream fs = File.Create(path)) { pfx.Save(fs, password.ToCharArray(), new SecureRandom()); }
-                return true;
-            }
+                using (FileStream fs = File.Create(path)) pfx.Save(fs, password.ToCharArray(), new SecureRandom());
+            });
+        }
+
+        private bool Intenta(Action accion)
+        {
+            try { accion(); return true; }
             catch (Exception ex) { LastErrorText = ex.Message; return false; }
         }
     }
@@ -73,19 +53,12 @@ namespace Chilkat
     public class PrivateKey
     {
         internal AsymmetricKeyParameter Llave;
+        public string LastErrorText = "";
 
-        public string LastErrorText { get; private set; } = "";
-
-        /// <summary>
-        /// Decrypts a DER PKCS#8 EncryptedPrivateKeyInfo; a wrong password fails here.
-        /// </summary>
+        // A DER PKCS#8 EncryptedPrivateKeyInfo; a wrong password fails here.
         public bool LoadPkcs8EncryptedFile(string path, string password)
         {
-            try
-            {
-                Llave = PrivateKeyFactory.DecryptKey(password.ToCharArray(), File.ReadAllBytes(path));
-                return true;
-            }
+            try { Llave = PrivateKeyFactory.DecryptKey(password.ToCharArray(), File.ReadAllBytes(path)); return true; }
             catch (Exception ex) { LastErrorText = ex.Message; return false; }
         }
     }

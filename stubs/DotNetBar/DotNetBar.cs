@@ -1,5 +1,5 @@
-// Stand-in for DevComponents.DotNetBar (not served here): the ribbon form is a plain Form and the
-// ribbon a plain strip, with only the members frmMain sets.
+// Stand-in for DevComponents.DotNetBar (not served here): the ribbon form is a plain Form and the ribbon a plain
+// strip, with only the members frmMain sets.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -14,28 +14,24 @@ namespace DevComponents.DotNetBar
 
     public class BaseItem : Component
     {
-        public string Name { get; set; }
-        public Image Image { get; set; }
-        public bool CanCustomize { get; set; }
+        public string Name;
+        public Image Image;
+        public bool CanCustomize;
     }
 
     public class Office2007StartButton : BaseItem
     {
-        public bool AutoExpandOnClick { get; set; }
-        public bool ShowSubItems { get; set; }
-        public eHotTrackingStyle HotTrackingStyle { get; set; }
-        public int ImagePaddingHorizontal { get; set; }
-        public int ImagePaddingVertical { get; set; }
+        public bool AutoExpandOnClick, ShowSubItems;
+        public eHotTrackingStyle HotTrackingStyle;
+        public int ImagePaddingHorizontal, ImagePaddingVertical;
     }
 
     public class RibbonControl : Panel
     {
-        public List<BaseItem> QuickToolbarItems { get; } = new List<BaseItem>();
-        public eDotNetBarStyle Style { get; set; }
-        public Font KeyTipsFont { get; set; }
-        public bool CaptionVisible { get; set; }
-        public bool MdiSystemItemVisible { get; set; }
-        public bool TabGroupsVisible { get; set; }
-        public int TabGroupHeight { get; set; }
+        public readonly List<BaseItem> QuickToolbarItems = new List<BaseItem>();
+        public eDotNetBarStyle Style;
+        public Font KeyTipsFont;
+        public bool CaptionVisible, MdiSystemItemVisible, TabGroupsVisible;
+        public int TabGroupHeight;
     }
 }
