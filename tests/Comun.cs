@@ -20,7 +20,11 @@ public class ServidorDePrueba : IDisposable
         while (!servidor.HasExited) try { new TcpClient("127.0.0.1", 18089).Close(); return; } catch (SocketException) { Thread.Sleep(100); }
     }
 
-    public void Dispose() { servidor.Kill(); }
+    public void Dispose()
+    {
+        servidor.Kill();
+        servidor.WaitForExit();
+    }
 }
 
 [CollectionDefinition("SAT")]
