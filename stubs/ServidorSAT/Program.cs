@@ -57,15 +57,16 @@ namespace ServidorSAT
             // The other services refuse a missing, unknown or expired token with code 300.
             DateTime expira;
             string codigo = tokens.TryGetValue((peticion.Headers["Authorization"] ?? "").Replace("WRAP access_token=", "").Trim('"'), out expira) && DateTime.UtcNow < expira ? "5000" : "300";
-            XElement datos = Nodo(sobre, accion == "Descargar" ? "peticionDescarga" : "solicitud"), solicitud, resultado = new XElement(Sat + (accion + "Result"));
+            XElement datos = Nodo(sobre, accion == "Descargar" ? "peticionDescarga" : "solicitud"), solicitud;
             if (accion == "Descargar")
             {
                 string id = datos.Attribute("IdPaquete").Value;
-                if (codigo == "5000" && !solicitudes.TryGetValue(id.Split('_')[0], out solicitud)) codigo = "5004";
+                solicitudes.TryGetValue(id.Split('_')[0], out solicitud);
+                if (codigo == "5000" && solicitud == null) codigo = "5004";
                 return new[] { new XElement(Soap + "Header", new XElement(Sat + "respuesta", Estatus(codigo))),
-                    Cuerpo(new XElement(Sat + "RespuestaDescargaMasivaTercerosSalida", new XElement(Sat + "Paquete", codigo == "5000" ? Paquete(id) : ""))) };
+                    Cuerpo(new XElement(Sat + "RespuestaDescargaMasivaTercerosSalida", new XElement(Sat + "Paquete", codigo == "5000" ? Paquete(id, solicitud) : ""))) };
             }
-            resultado.Add(Estatus(codigo));
+            XElement resultado = new XElement(Sat + (accion + "Result"), Estatus(codigo));
             if (codigo == "5000" && accion == "SolicitaDescarga")
             {
                 string id = Guid.NewGuid().ToString().ToUpper();
@@ -121,9 +122,8 @@ namespace ServidorSAT
         }
 
         // A CFDI package holds one UUID.xml per CFDI; a metadata package one .txt, a header line and one '~'-separated line per CFDI.
-        static string Paquete(string id)
+        static string Paquete(string id, XElement solicitud)
         {
-            XElement solicitud = solicitudes[id.Split('_')[0]];
             MemoryStream zip = new MemoryStream();
             using (ZipArchive archivo = new ZipArchive(zip, ZipArchiveMode.Create))
             {
