@@ -141,7 +141,7 @@ namespace sat_ws
                     string MensajeValidacion2;
                     int NumPaquetesDescargados;
                     int NumPaquetesDescargadosRecibidos;
-                    bool Resultado2 = ProcesaSolicitudes.DescargaCFDI33Solicitados(RutaPFX, Contraseña, RutaDescarga, RFCEmisor, RFCOriginal, FechaInicialSistema, FechaInicialSistema, out NumSolicitudesPendientes, out MensajeValidacion2,out NumPaquetesDescargados,out NumPaquetesDescargadosRecibidos);
+                    bool Resultado2 = ProcesaSolicitudes.DescargaCFDI33Solicitados(RutaPFX, Contraseña, RutaDescarga, RFCEmisor, RFCOriginal, FechaInicialSistema, FechaFinalSistema, out NumSolicitudesPendientes, out MensajeValidacion2,out NumPaquetesDescargados,out NumPaquetesDescargadosRecibidos);
                     if (MensajeValidacion2.Length > 0)
                     {
                         StringBuilder SBBitacoraSistemaError = new StringBuilder();
