@@ -82,7 +82,8 @@ public class SatwsTests
     public void UnaFielQueElSATRechazaQuedaEnLaBitacora()
     {
         string entrega = Comun.Temporal();
-        Assert.Null(Corre(Comun.Temporal(), entrega, "1", fiel: Comun.RFC + "_vencida"));
-        Assert.Contains("Error - El certificado no está vigente", File.ReadAllText(Path.Combine(entrega, Comun.RFC + ".log")));
+        Assert.Null(Corre(Comun.Temporal(), entrega, "2", fiel: Comun.RFC + "_vencida"));
+        // Once for the requests and once for the verification, which stops there.
+        Assert.Equal(2, File.ReadLines(Path.Combine(entrega, Comun.RFC + ".log")).Count(l => l.EndsWith("-Error - El certificado no está vigente")));
     }
 }

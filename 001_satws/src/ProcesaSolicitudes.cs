@@ -15,10 +15,10 @@ namespace sat_ws
             Autentication authentication = new Autentication(RutaPFX, Contraseña);
             MensajeError = "";
             string token = authentication.AuthenticationToken();
-            // A token starting with "Error - " comes back as the error message.
-            if (token.StartsWith("Error - "))
+            // A token starting with "Error - ", or no token, comes back as the error message.
+            if (token == null || token.StartsWith("Error - "))
             {
-                MensajeError = token;
+                MensajeError = token ?? "No sepudo generar el token de autenticación";
                 return;
             }
             if (token != null)
@@ -96,6 +96,12 @@ namespace sat_ws
             NumPaquetesDescargadosRecibidos = 0;
             Autentication authentication = new Autentication(RutaPFX, Contraseña);
             string token = authentication.AuthenticationToken();
+            // A token starting with "Error - " comes back as the validation message.
+            if (token != null && token.StartsWith("Error - "))
+            {
+                MensajeValidacion = token;
+                return false;
+            }
 
             if (token != null)
             {
