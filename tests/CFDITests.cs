@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -5,8 +6,12 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using iTextSharp.text.pdf;
+using iTextSharp.text.pdf.codec;
 using sat_ws;
 using Xunit;
+using ZXing;
+using ZXing.Common;
+using ZXing.QrCode;
 
 [Collection("SAT")]
 public class CFDITests
@@ -90,7 +95,9 @@ public class CFDITests
         string carpeta = Directory.CreateDirectory(Comun.Base + "ContenedorInternoCFDI/Archivos - Descomprimidos XML").FullName;
         File.Copy(Emitido, carpeta + "/X.xml.procesado", true);
 
-        PdfReader pdf = new PdfReader(GeneraPDF.GeneraRepresentacionImpresa("X.xml").ToArray());
+        Stream representacion = GeneraPDF.GeneraRepresentacionImpresa("X.xml");
+        representacion.Position = 0;
+        PdfReader pdf = new PdfReader(representacion);
         Assert.True(File.Exists(carpeta + "/X.pdf"));
         string texto = Encoding.GetEncoding("ISO-8859-1").GetString(pdf.GetPageContent(1));
         foreach (string dato in new[] { "BE5A21DC-4915-5B3C-8666-ABDB75B9713E", "AAA010101AAA", "XAXX010101000", "CONTRIBUYENTE", "PUBLICO EN GENERAL",
@@ -98,7 +105,18 @@ public class CFDITests
         {
             Assert.Contains(dato, texto);
         }
-        Assert.Equal(2, pdf.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject).Keys.Count);
+        PdfDictionary imagenes = pdf.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject);
+        Assert.Equal(2, imagenes.Keys.Count);
+
+        // The square image is the QR code, CCITT G4 with one bit per module (set for white); it reads as the verification address and its query.
+        PrStream qr = imagenes.Keys.Select(k => (PrStream)PdfReader.GetPdfObject(imagenes.Get(k))).Single(i => i.GetAsNumber(PdfName.Width).IntValue == i.GetAsNumber(PdfName.Height).IntValue);
+        int lado = qr.GetAsNumber(PdfName.Width).IntValue;
+        byte[] bits = new byte[(lado + 7) / 8 * lado], gris = new byte[lado * lado];
+        new TiffFaxDecoder(1, lado, lado).DecodeT6(bits, PdfReader.GetStreamBytesRaw(qr), 0, lado, 0);
+        for (int i = 0; i < gris.Length; i++) gris[i] = (byte)((bits[i / lado * ((lado + 7) / 8) + i % lado / 8] & 0x80 >> i % lado % 8) != 0 ? 255 : 0);
+        Assert.Equal("https://verificacfdi.facturaelectronica.sat.gob.mx/default.aspx?id=BE5A21DC-4915-5B3C-8666-ABDB75B9713E&re=AAA010101AAA&rr=XAXX010101000&tt=1160.00&fe=LWVuZXJv",
+            new QRCodeReader().decode(new BinaryBitmap(new HybridBinarizer(new RGBLuminanceSource(gris, lado, lado, RGBLuminanceSource.BitmapFormat.Gray8))),
+            new Dictionary<DecodeHintType, object> { { DecodeHintType.PURE_BARCODE, true } }).Text);
     }
 
     // Exports a grid of two columns and two rows, the save dialog answered with the file name and the button.

@@ -208,16 +208,16 @@ namespace sat_ws
             //--- QR
 
             //Creamos la Cadena para el Código QR
-            _CadenaQR = "https://verificacfdi.facturaelectronica.sat.gob.mx/default.aspx&id=" + _FolioFiscal +
+            _CadenaQR = "https://verificacfdi.facturaelectronica.sat.gob.mx/default.aspx?id=" + _FolioFiscal +
                 "&re=" + _RFCEmisor + "&rr=" + _RFCReceptor + "&tt=" + _ImporteTotal +
                 "&fe=" + _SelloCFDi.Substring(_SelloCFDi.Length - 8, 8);
 
                 //------------------------
                 //--- GENERA PDF
 
-                  using (MemoryStream _mspdf = new MemoryStream())
-
-
+                  // _mspdf goes back to the caller open; the block closes only the file.
+                  MemoryStream _mspdf = new MemoryStream();
+                  using (FileStream _fspdf = new FileStream(Application.StartupPath + @"\ContenedorInternoCFDI\Archivos - Descomprimidos XML\" + RutaXML.Replace(".xml","").Replace(".XML","") + ".pdf", FileMode.Create))
             {
                 // Letter page with 25 pt margins on the left, right and top, and 60 pt at the
                 // bottom.
@@ -231,7 +231,7 @@ namespace sat_ws
 
                 // Two writers listen to the same document. This one writes the file beside the
                 // XML, with ".xml" or ".XML" removed from the name, and uses library defaults.
-                PdfWriter.GetInstance(_Doc, new FileStream(Application.StartupPath + @"\ContenedorInternoCFDI\Archivos - Descomprimidos XML\" + RutaXML.Replace(".xml","").Replace(".XML","") + ".pdf", FileMode.Create));
+                PdfWriter.GetInstance(_Doc, _fspdf);
                 // Only this in-memory writer gets the settings and the page event below; the file
                 // copy is written without them.
                 PdfWriter _PdfWriter = PdfWriter.GetInstance(_Doc, _mspdf);
