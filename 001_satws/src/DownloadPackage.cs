@@ -68,12 +68,13 @@ namespace sat_ws
             String password = Contraseña;
             Signer sig = new Signer(path, password);
 
-            return new sat_ws.Downloader.PeticionDescargaMasivaTerceros()
+            sat_ws.Downloader.PeticionDescargaMasivaTerceros peticion = new sat_ws.Downloader.PeticionDescargaMasivaTerceros()
             {
                 IdPaquete = packageId,
-                RfcSolicitante = RFCEmisor,
-                Signature = sig.SignatureDownloader()
+                RfcSolicitante = RFCEmisor
             };
+            peticion.Signature = sig.SignatureDownloader(peticion);
+            return peticion;
         }
 
         private void ProcessFile(System.IO.Stream package,   String RutaDescarga, string RFCEmisor, string RFCDescargaCFDIComo, string IdSolicitudCFDIEmitidos, string IdSolicitudCFDIRecibidos)

@@ -75,7 +75,7 @@ namespace sat_ws
                 solicitud.TipoSolicitud = sat_ws.Requester.TipoDescargaMasivaTerceros.Metadata;
             }
 
-            solicitud.Signature = new Signer(path, password).Signature();
+            solicitud.Signature = new Signer(path, password).Signature(solicitud);
             return solicitud;
         }
 
@@ -97,7 +97,7 @@ namespace sat_ws
                 solicitud.TipoSolicitud = sat_ws.Requester.TipoDescargaMasivaTerceros.Metadata;
             }
 
-            solicitud.Signature = new Signer(path, password).Signature();
+            solicitud.Signature = new Signer(path, password).Signature(solicitud);
             return solicitud;
         }
 

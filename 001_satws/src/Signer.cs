@@ -1,6 +1,10 @@
 using System;
-
+using System.IO;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Xml;
+using System.Xml.Serialization;
 
 namespace sat_ws
 {
@@ -25,10 +29,11 @@ namespace sat_ws
         }
 
         /// <summary>
-        /// The digest value is the certificate hash and the signature value is the public key
-        /// bytes. Issuer name, serial number and the raw DER certificate go into KeyInfo.
+        /// The digest value is the SHA1 of the request, without its Signature, and the signature
+        /// value the RSA-SHA1 of the SignedInfo, both in exclusive c14n. Issuer name, serial
+        /// number and the raw DER certificate go into KeyInfo.
         /// </summary>
-        public sat_ws.Requester.SignatureType Signature()
+        public sat_ws.Requester.SignatureType Signature(sat_ws.Requester.SolicitudDescargaMasivaTercero solicitud)
         {
             // Load certificate with private key
             X509Certificate2 credential = new X509Certificate2(path, password, X509KeyStorageFlags.DefaultKeySet);
@@ -37,15 +42,16 @@ namespace sat_ws
             sat_ws.Requester.SignatureType signature = new sat_ws.Requester.SignatureType();
             signature.SignedInfo = new sat_ws.Requester.SignedInfoType();
             signature.SignedInfo.CanonicalizationMethod = new sat_ws.Requester.CanonicalizationMethodType();
-            signature.SignedInfo.CanonicalizationMethod.Algorithm = "Algorithm";
+            signature.SignedInfo.CanonicalizationMethod.Algorithm = SignedXml.XmlDsigExcC14NTransformUrl;
             signature.SignedInfo.SignatureMethod = new sat_ws.Requester.SignatureMethodType();
-            signature.SignedInfo.SignatureMethod.Algorithm = "Algorithm";
+            signature.SignedInfo.SignatureMethod.Algorithm = SignedXml.XmlDsigRSASHA1Url;
             signature.SignedInfo.Reference = new sat_ws.Requester.ReferenceType()
             {
-                DigestMethod = new sat_ws.Requester.DigestMethodType() { Algorithm = "Algorithm" },
-                DigestValue = credential.GetCertHash()
+                URI = "",
+                DigestMethod = new sat_ws.Requester.DigestMethodType() { Algorithm = SignedXml.XmlDsigSHA1Url },
+                DigestValue = SHA1.Create().ComputeHash(Canonico(solicitud, "solicitud", "http://DescargaMasivaTerceros.sat.gob.mx"))
             };
-            signature.SignatureValue = credential.GetPublicKey();
+            signature.SignatureValue = credential.GetRSAPrivateKey().SignData(Canonico(signature.SignedInfo, "SignedInfo", Xmldsig.Ns), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1);
             signature.KeyInfo = new sat_ws.Requester.KeyInfoType()
             {
                 X509Data = new sat_ws.Requester.X509DataType()
@@ -65,7 +71,7 @@ namespace sat_ws
         /// <summary>
         /// Same content as Signature(), built with the Verifier proxy types.
         /// </summary>
-        public sat_ws.Verifier.SignatureType SignatureVerifier()
+        public sat_ws.Verifier.SignatureType SignatureVerifier(sat_ws.Verifier.VerificaSolicitudDescargaMasivaTercero solicitud)
         {
             // Load certificate with private key
             X509Certificate2 credential = new X509Certificate2(path, password, X509KeyStorageFlags.DefaultKeySet);
@@ -74,15 +80,16 @@ namespace sat_ws
             sat_ws.Verifier.SignatureType signature = new sat_ws.Verifier.SignatureType();
             signature.SignedInfo = new sat_ws.Verifier.SignedInfoType();
             signature.SignedInfo.CanonicalizationMethod = new sat_ws.Verifier.CanonicalizationMethodType();
-            signature.SignedInfo.CanonicalizationMethod.Algorithm = "Algorithm";
+            signature.SignedInfo.CanonicalizationMethod.Algorithm = SignedXml.XmlDsigExcC14NTransformUrl;
             signature.SignedInfo.SignatureMethod = new sat_ws.Verifier.SignatureMethodType();
-            signature.SignedInfo.SignatureMethod.Algorithm = "Algorithm";
+            signature.SignedInfo.SignatureMethod.Algorithm = SignedXml.XmlDsigRSASHA1Url;
             signature.SignedInfo.Reference = new sat_ws.Verifier.ReferenceType()
             {
-                DigestMethod = new sat_ws.Verifier.DigestMethodType() { Algorithm = "Algorithm" },
-                DigestValue = credential.GetCertHash()
+                URI = "",
+                DigestMethod = new sat_ws.Verifier.DigestMethodType() { Algorithm = SignedXml.XmlDsigSHA1Url },
+                DigestValue = SHA1.Create().ComputeHash(Canonico(solicitud, "solicitud", "http://DescargaMasivaTerceros.sat.gob.mx"))
             };
-            signature.SignatureValue = credential.GetPublicKey();
+            signature.SignatureValue = credential.GetRSAPrivateKey().SignData(Canonico(signature.SignedInfo, "SignedInfo", Xmldsig.Ns), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1);
             signature.KeyInfo = new sat_ws.Verifier.KeyInfoType()
             {
                 X509Data = new sat_ws.Verifier.X509DataType()
@@ -101,7 +108,7 @@ namespace sat_ws
         /// <summary>
         /// Same content as Signature(), built with the Downloader proxy types.
         /// </summary>
-        public sat_ws.Downloader.SignatureType SignatureDownloader()
+        public sat_ws.Downloader.SignatureType SignatureDownloader(sat_ws.Downloader.PeticionDescargaMasivaTerceros peticionDescarga)
         {
             // Load certificate with private key
             X509Certificate2 credential = new X509Certificate2(path, password, X509KeyStorageFlags.DefaultKeySet);
@@ -110,15 +117,16 @@ namespace sat_ws
             sat_ws.Downloader.SignatureType signature = new sat_ws.Downloader.SignatureType();
             signature.SignedInfo = new sat_ws.Downloader.SignedInfoType();
             signature.SignedInfo.CanonicalizationMethod = new sat_ws.Downloader.CanonicalizationMethodType();
-            signature.SignedInfo.CanonicalizationMethod.Algorithm = "Algorithm";
+            signature.SignedInfo.CanonicalizationMethod.Algorithm = SignedXml.XmlDsigExcC14NTransformUrl;
             signature.SignedInfo.SignatureMethod = new sat_ws.Downloader.SignatureMethodType();
-            signature.SignedInfo.SignatureMethod.Algorithm = "Algorithm";
+            signature.SignedInfo.SignatureMethod.Algorithm = SignedXml.XmlDsigRSASHA1Url;
             signature.SignedInfo.Reference = new sat_ws.Downloader.ReferenceType()
             {
-                DigestMethod = new sat_ws.Downloader.DigestMethodType() { Algorithm = "Algorithm" },
-                DigestValue = credential.GetCertHash()
+                URI = "",
+                DigestMethod = new sat_ws.Downloader.DigestMethodType() { Algorithm = SignedXml.XmlDsigSHA1Url },
+                DigestValue = SHA1.Create().ComputeHash(Canonico(peticionDescarga, "peticionDescarga", "http://DescargaMasivaTerceros.sat.gob.mx"))
             };
-            signature.SignatureValue = credential.GetPublicKey();
+            signature.SignatureValue = credential.GetRSAPrivateKey().SignData(Canonico(signature.SignedInfo, "SignedInfo", Xmldsig.Ns), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1);
             signature.KeyInfo = new sat_ws.Downloader.KeyInfoType()
             {
                 X509Data = new sat_ws.Downloader.X509DataType()
@@ -133,6 +141,22 @@ namespace sat_ws
             };
 
             return signature;
+        }
+
+        /// <summary>
+        /// Exclusive c14n of contenido serialized as the element nombre of the namespace ns, the
+        /// way the message carries it.
+        /// </summary>
+        private static byte[] Canonico(object contenido, string nombre, string ns)
+        {
+            XmlDocument xml = new XmlDocument();
+            using (XmlWriter w = xml.CreateNavigator().AppendChild())
+            {
+                new XmlSerializer(contenido.GetType(), new XmlRootAttribute(nombre) { Namespace = ns }).Serialize(w, contenido);
+            }
+            XmlDsigExcC14NTransform c14n = new XmlDsigExcC14NTransform();
+            c14n.LoadInput(xml);
+            return ((MemoryStream)c14n.GetOutput(typeof(Stream))).ToArray();
         }
         }
 }

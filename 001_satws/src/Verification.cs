@@ -72,12 +72,13 @@ namespace sat_ws
         /// </summary>
         private sat_ws.Verifier.VerificaSolicitudDescargaMasivaTercero Request(string RutaPFX, string Contraseña, string RFCEmisor)
         {
-            return new sat_ws.Verifier.VerificaSolicitudDescargaMasivaTercero()
+            sat_ws.Verifier.VerificaSolicitudDescargaMasivaTercero solicitud = new sat_ws.Verifier.VerificaSolicitudDescargaMasivaTercero()
             {
                 IdSolicitud = id,
-                RfcSolicitante = RFCEmisor,
-                Signature = new Signer(RutaPFX, Contraseña).SignatureVerifier()
+                RfcSolicitante = RFCEmisor
             };
+            solicitud.Signature = new Signer(RutaPFX, Contraseña).SignatureVerifier(solicitud);
+            return solicitud;
 
         }
         #endregion

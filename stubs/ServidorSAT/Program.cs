@@ -57,7 +57,10 @@ namespace ServidorSAT
             // The other services refuse a missing, unknown or expired token with code 300.
             DateTime expira;
             string codigo = tokens.TryGetValue((peticion.Headers["Authorization"] ?? "").Replace("WRAP access_token=", "").Trim('"'), out expira) && DateTime.UtcNow < expira ? "5000" : "300";
-            XElement datos = Nodo(sobre, accion == "Descargar" ? "peticionDescarga" : "solicitud"), solicitud;
+            XElement datos = Nodo(sobre, accion == "Descargar" ? "peticionDescarga" : "solicitud"), solicitud, firmado = new XElement(datos);
+            // The request is signed without its Signature, by the certificate in its KeyInfo; code 301 otherwise.
+            firmado.Elements().Remove();
+            if (codigo == "5000" && !Firmado(new X509Certificate2(Convert.FromBase64String(Nodo(datos, "X509Certificate").Value)), firmado, Nodo(datos, "Signature"))) codigo = "301";
             if (accion == "Descargar")
             {
                 string id = datos.Attribute("IdPaquete").Value;
@@ -93,9 +96,7 @@ namespace ServidorSAT
         static XElement Autentica(XElement sobre)
         {
             X509Certificate2 certificado = new X509Certificate2(Convert.FromBase64String(Nodo(sobre, "BinarySecurityToken").Value));
-            XElement signedInfo = Nodo(sobre, "SignedInfo");
-            if (Convert.ToBase64String(SHA1.Create().ComputeHash(Canonico(Nodo(sobre, "Timestamp")))) != Nodo(signedInfo, "DigestValue").Value ||
-                !certificado.GetRSAPublicKey().VerifyData(Canonico(signedInfo), Convert.FromBase64String(Nodo(sobre, "SignatureValue").Value), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1))
+            if (!Firmado(certificado, Nodo(sobre, "Timestamp"), Nodo(sobre, "Signature")))
             {
                 throw new Exception("La firma del mensaje no es válida");
             }
@@ -104,6 +105,14 @@ namespace ServidorSAT
             tokens[token] = ((DateTime)Nodo(sobre, "Expires")).ToUniversalTime();
             XNamespace ns = "http://DescargaMasivaTerceros.gob.mx";
             return new XElement(ns + "AutenticaResponse", new XElement(ns + "AutenticaResult", token));
+        }
+
+        // The digest is the SHA1 of firmado, and the signature the RSA-SHA1 of the SignedInfo, both in exclusive c14n.
+        static bool Firmado(X509Certificate2 certificado, XElement firmado, XElement firma)
+        {
+            XElement signedInfo = Nodo(firma, "SignedInfo");
+            return Convert.ToBase64String(SHA1.Create().ComputeHash(Canonico(firmado))) == Nodo(signedInfo, "DigestValue").Value &&
+                certificado.GetRSAPublicKey().VerifyData(Canonico(signedInfo), Convert.FromBase64String(Nodo(firma, "SignatureValue").Value), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1);
         }
 
         static byte[] Canonico(XElement elemento)
@@ -174,7 +183,7 @@ namespace ServidorSAT
 
         static XAttribute[] Estatus(string codigo)
         {
-            return new[] { new XAttribute("CodEstatus", codigo), new XAttribute("Mensaje", codigo == "5000" ? "Solicitud Aceptada" : codigo == "300" ? "Usuario No Válido" : "No se encontró la información") };
+            return new[] { new XAttribute("CodEstatus", codigo), new XAttribute("Mensaje", codigo == "5000" ? "Solicitud Aceptada" : codigo == "300" ? "Usuario No Válido" : codigo == "301" ? "XML Mal Formado" : "No se encontró la información") };
         }
 
         static XElement Cuerpo(XElement contenido)
