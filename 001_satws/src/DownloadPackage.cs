@@ -54,7 +54,7 @@ namespace sat_ws
                     }
                 }
             }
-
+            servicio.Close();
 
             return response;
         }
@@ -104,9 +104,10 @@ namespace sat_ws
                 }
                 // The stream is first written under the executable's folder and then copied to the
                 // delivery folder. The temporary copy is left in place.
-                FileStream file = System.IO.File.Create(ArchivoTemporal);
-                package.CopyTo(file);
-                file.Close();
+                using (FileStream file = System.IO.File.Create(ArchivoTemporal))
+                {
+                    package.CopyTo(file);
+                }
                 
                 File.Copy(ArchivoTemporal, archivo, true);
 

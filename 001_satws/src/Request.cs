@@ -50,6 +50,7 @@ namespace sat_ws
 
                 else {  respuesta = servicio.SolicitaDescarga(SolicitudReceptor(RFCEmisor, RFCReceptor, FechaInicial, FechaFinal, TipoDescarga)); }
             }
+            servicio.Close();
 
             return respuesta;
         }

@@ -64,6 +64,8 @@ namespace sat_ws
                     
                 }
             }
+            // A failed call can leave the channel faulted, and only Abort releases it then.
+            if (servicio.State == CommunicationState.Faulted) { servicio.Abort(); } else { servicio.Close(); }
             return response;
         }
        

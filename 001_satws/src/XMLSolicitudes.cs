@@ -130,8 +130,11 @@ namespace sat_ws
                 sat_ws.Verifier.RespuestaVerificaSolicitudDescMasTercero Respuesta = null;
                 
 
-                // This counts every Solicitud element, whatever its state.
-                NumSolicitudesPendientes += 1;
+                // Only a request with a side in state "1", "2" or "3" is still pending.
+                if (new[] { "1", "2", "3" }.Contains(element.Attribute("EstadoDescargaEmisor").Value) || new[] { "1", "2", "3" }.Contains(element.Attribute("EstadoDescargaReceptor").Value))
+                {
+                    NumSolicitudesPendientes += 1;
+                }
 
                 string IdSolicitudCFDIEmitidos = element.Attribute("IdSolicitudCFDIEmitidos").Value;
                 string IdSolicitudCFDIRecibidos = element.Attribute("IdSolicitudCFDIRecibidos").Value;
