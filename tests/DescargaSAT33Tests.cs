@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -20,12 +21,15 @@ public class DescargaSAT33Tests
         Assert.Equal(new[] { "1.- Entrar al SAT", "2.- Consultar CFDIs", "3.- Descargar XMLs" }, botones.Select(b => b.Text).OrderBy(t => t));
 
         // Each button raises its ButtonSpecAny's Click, whose handler is frmMain's; without a browser
-        // engine the navigation shows nothing, and the download finds no loaded page.
+        // engine the navigation shows nothing, and the download says that no page is loaded.
         object entrar = typeof(frmMain).GetField("_btnEntrarSAT", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ventana);
         Assert.Equal("btnEntrarSAT_Click", ((Delegate)entrar.GetType().GetField("Click", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(entrar)).Method.Name);
         botones.Single(b => b.Text == "1.- Entrar al SAT").PerformClick();
         Assert.True(ventana.Visible);
-        Assert.Contains("btnDescargar_Click", Record.Exception(() => botones.Single(b => b.Text == "3.- Descargar XMLs").PerformClick()).StackTrace);
+        string aviso = null;
+        Comun.Responde(d => { aviso = d.Text; d.Close(); });
+        botones.Single(b => b.Text == "3.- Descargar XMLs").PerformClick();
+        Assert.Equal("Atención", aviso);
     }
 
     [Fact]
@@ -41,5 +45,10 @@ public class DescargaSAT33Tests
         Assert.True(new frmMain().ValidarXml33(valido) && !mensaje);
         Assert.False(new frmMain().ValidarXml33(invalido));
         Assert.True(mensaje);
+
+        // Nor is a file that does not parse.
+        File.WriteAllText(invalido, "<cfdi:Comprobante");
+        Comun.Responde(d => d.Close());
+        Assert.False(new frmMain().ValidarXml33(invalido));
     }
 }

@@ -88,9 +88,13 @@ namespace DescargaSAT33
         /// </summary>
         private void btnDescargar_Click(object sender, EventArgs e)
         {
-            // Forms[0] assumes the loaded page has at least one form. Otherwise this throws before
-            // any dialog is shown. The matches come from the name attribute and are filtered by id
-            // below.
+            // Forms[0] needs a loaded page with at least one form; without one there is nothing to
+            // download. The matches come from the name attribute and are filtered by id below.
+            if (wbSAT.Document == null || wbSAT.Document.Forms.Count == 0)
+            {
+                MessageBox.Show("Consulte primero sus CFDIs en el portal del SAT", "Atención", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                return;
+            }
             HtmlElementCollection htmlElementCollection = wbSAT.Document.Forms[0].Document.All.GetElementsByName("BtnDescarga");
             FolderBrowserDialog folderBrowserDialog;
             folderBrowserDialog = new FolderBrowserDialog();
@@ -143,6 +147,7 @@ namespace DescargaSAT33
                 // message still appears.
                 int num3 = checked(lst.Items.Count - 1);
                 int num4 = 0;
+                int numFallidas = 0;
                 while (true)
                 {
                     int num5 = num4;
@@ -153,12 +158,21 @@ namespace DescargaSAT33
                     }
                     string text = lst.Items[num4].ToString().Trim();
                     // Files are named by list index, so a second run into the same folder
-                    // overwrites CFDIV33_0.xml, CFDIV33_1.xml and so on. A failing download throws
-                    // out of the loop, and later links are not fetched.
-                    webClient.DownloadFile(text, selectedPath + "\\CFDIV33_" + num4.ToString() + ".xml");
+                    // overwrites CFDIV33_0.xml, CFDIV33_1.xml and so on. A failing download is
+                    // counted, and the later links are still fetched.
+                    try
+                    {
+                        webClient.DownloadFile(text, selectedPath + "\\CFDIV33_" + num4.ToString() + ".xml");
+                    }
+                    catch (WebException ex)
+                    {
+                        ProjectData.SetProjectError(ex);
+                        checked { numFallidas++; }
+                        ProjectData.ClearProjectError();
+                    }
                     checked { num4++; }
                 }
-                MessageBox.Show("Proceso de descarga finalizado", "Atención", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                MessageBox.Show("Proceso de descarga finalizado" + (numFallidas > 0 ? ", " + numFallidas + " archivos no se pudieron descargar" : ""), "Atención", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
             else
             {
@@ -217,6 +231,8 @@ namespace DescargaSAT33
             text3 = Application.StartupPath + "\\TimbreFiscalDigitalv11.xsd";
             string text4;
             text4 = "http://www.sat.gob.mx/TimbreFiscalDigital";
+            System.Xml.XmlReader xmlReader;
+            xmlReader = null;
             try
             {
                 System.Xml.XmlReaderSettings xmlReaderSettings;
@@ -227,7 +243,6 @@ namespace DescargaSAT33
                     xmlReaderSettings.Schemas.Add(text4, text3);
                     xmlReaderSettings.ValidationType = System.Xml.ValidationType.Schema;
                     xmlReaderSettings.ValidationEventHandler += OnValidationError;
-                    System.Xml.XmlReader xmlReader;
                     xmlReader = System.Xml.XmlReader.Create(sArchivoCfdXml, xmlReaderSettings);
                     // bValidacionXml is expected to be true on entry, so result starts as true.
                     // OnValidationError flips the field to false during Read().
@@ -259,6 +274,12 @@ namespace DescargaSAT33
                 ProjectData.SetProjectError(ex);
                 Exception ex2;
                 ex2 = ex;
+                // A file that cannot be read is not valid, and its reader is closed here.
+                result = false;
+                if (xmlReader != null)
+                {
+                    xmlReader.Close();
+                }
                 MessageBox.Show(ex2.Message, "Atención", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 ProjectData.ClearProjectError();
             }
