@@ -96,8 +96,7 @@ namespace DescargaSAT33
                 return;
             }
             HtmlElementCollection htmlElementCollection = wbSAT.Document.Forms[0].Document.All.GetElementsByName("BtnDescarga");
-            FolderBrowserDialog folderBrowserDialog;
-            folderBrowserDialog = new FolderBrowserDialog();
+            FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
             // The list is cleared before the folder prompt, so links from a previous run are gone
             // even if the user cancels.
             lst.Items.Clear();
@@ -123,46 +122,44 @@ namespace DescargaSAT33
                     // "','Recuperacion')" marker can be found regardless of how the attribute was
                     // quoted.
                     attribute = Strings.Replace(item.OuterHtml, "\"", "", 1, -1, Microsoft.VisualBasic.CompareMethod.Binary);
-                    int num = Strings.InStr(attribute, "?Datos=", Microsoft.VisualBasic.CompareMethod.Binary);
-                    int num2 = Strings.InStr(attribute, "','Recuperacion')", Microsoft.VisualBasic.CompareMethod.Binary);
+                    int posDatos = Strings.InStr(attribute, "?Datos=", Microsoft.VisualBasic.CompareMethod.Binary);
+                    int posRecuperacion = Strings.InStr(attribute, "','Recuperacion')", Microsoft.VisualBasic.CompareMethod.Binary);
                     // InStr returns 1-based positions, but Substring takes a 0-based start. Using
-                    // num as the start therefore skips the '?' and begins at "Datos=". The length
-                    // num2 - num - 1 stops just before the "','Recuperacion')" marker. Example:
-                    // "?Datos=" at InStr 11 gives 0-based start 11 ('D'). With the marker at InStr
-                    // 30, the length is 30 - 11 - 1 = 18, which covers 0-based indexes 11 to 28.
+                    // posDatos as the start therefore skips the '?' and begins at "Datos=". The
+                    // length posRecuperacion - posDatos - 1 stops just before the
+                    // "','Recuperacion')" marker. Example: "?Datos=" at InStr 11 gives 0-based
+                    // start 11 ('D'). With the marker at InStr 30, the length is 30 - 11 - 1 = 18,
+                    // which covers 0-based indexes 11 to 28.
                     // If either marker is absent, InStr returns 0, and Substring throws
                     // ArgumentOutOfRangeException.
-                    attribute = attribute.Substring(num, checked(num2 - num - 1));
+                    attribute = attribute.Substring(posDatos, checked(posRecuperacion - posDatos - 1));
                     attribute = "https://portalcfdi.facturaelectronica.sat.gob.mx/RecuperaCfdi.aspx?" + attribute;
-                    lst.Items.Add((object)attribute);
+                    lst.Items.Add(attribute);
                 }
-                WebClient webClient;
-                webClient = new WebClient();
+                WebClient webClient = new WebClient();
                 // The WebClient has no session of its own. Copying the embedded browser's cookies,
                 // including HttpOnly ones, lets the downloads run under the user's logged-in
                 // portal session. The cookies are read once, before the loop, so every request
                 // sends the same cookie header.
                 webClient.Headers.Add(System.Net.HttpRequestHeader.Cookie, GetGlobalCookies(wbSAT.Document.Url.ToString()));
-                // With an empty list, num3 is -1, so the loop body never runs and the completion
+                // With an empty list, ultimo is -1, so the loop body never runs and the completion
                 // message still appears.
-                int num3 = checked(lst.Items.Count - 1);
-                int num4 = 0;
+                int ultimo = checked(lst.Items.Count - 1);
+                int indice = 0;
                 int numFallidas = 0;
                 while (true)
                 {
-                    int num5 = num4;
-                    int num6 = num3;
-                    if (num5 > num6)
+                    if (indice > ultimo)
                     {
                         break;
                     }
-                    string text = lst.Items[num4].ToString().Trim();
+                    string enlace = lst.Items[indice].ToString().Trim();
                     // Files are named by list index, so a second run into the same folder
                     // overwrites CFDIV33_0.xml, CFDIV33_1.xml and so on. A failing download is
                     // counted, and the later links are still fetched.
                     try
                     {
-                        webClient.DownloadFile(text, selectedPath + "\\CFDIV33_" + num4.ToString() + ".xml");
+                        webClient.DownloadFile(enlace, selectedPath + "\\CFDIV33_" + indice.ToString() + ".xml");
                     }
                     catch (WebException ex)
                     {
@@ -170,7 +167,7 @@ namespace DescargaSAT33
                         checked { numFallidas++; }
                         ProjectData.ClearProjectError();
                     }
-                    checked { num4++; }
+                    checked { indice++; }
                 }
                 MessageBox.Show("Proceso de descarga finalizado" + (numFallidas > 0 ? ", " + numFallidas + " archivos no se pudieron descargar" : ""), "Atención", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
@@ -192,8 +189,7 @@ namespace DescargaSAT33
             // and this method returns null. The same constant also supplies the flag that includes
             // HttpOnly cookies.
             uint pchCookieData = INTERNET_COOKIE_HTTPONLY;
-            StringBuilder stringBuilder;
-            stringBuilder = new StringBuilder(checked((int)pchCookieData));
+            StringBuilder stringBuilder = new StringBuilder(checked((int)pchCookieData));
             if (InternetGetCookieEx(url, null, stringBuilder, ref pchCookieData, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero) && stringBuilder.Length > 0)
             {
                 result = stringBuilder.ToString();
@@ -221,26 +217,19 @@ namespace DescargaSAT33
         /// </summary>
         public bool ValidarXml33(string sArchivoCfdXml)
         {
-            bool result;
-            result = false;
-            string text;
-            text = Application.StartupPath + "\\cfdv33.xsd";
-            string text2;
-            text2 = "http://www.sat.gob.mx/cfd/3";
-            string text3;
-            text3 = Application.StartupPath + "\\TimbreFiscalDigitalv11.xsd";
-            string text4;
-            text4 = "http://www.sat.gob.mx/TimbreFiscalDigital";
-            System.Xml.XmlReader xmlReader;
-            xmlReader = null;
+            bool result = false;
+            string sEsquemaCfdi = Application.StartupPath + "\\cfdv33.xsd";
+            string sNamespaceCfdi = "http://www.sat.gob.mx/cfd/3";
+            string sEsquemaTimbre = Application.StartupPath + "\\TimbreFiscalDigitalv11.xsd";
+            string sNamespaceTimbre = "http://www.sat.gob.mx/TimbreFiscalDigital";
+            System.Xml.XmlReader xmlReader = null;
             try
             {
-                System.Xml.XmlReaderSettings xmlReaderSettings;
-                xmlReaderSettings = new System.Xml.XmlReaderSettings();
-                if (File.Exists(text) && File.Exists(text3))
+                System.Xml.XmlReaderSettings xmlReaderSettings = new System.Xml.XmlReaderSettings();
+                if (File.Exists(sEsquemaCfdi) && File.Exists(sEsquemaTimbre))
                 {
-                    xmlReaderSettings.Schemas.Add(text2, text);
-                    xmlReaderSettings.Schemas.Add(text4, text3);
+                    xmlReaderSettings.Schemas.Add(sNamespaceCfdi, sEsquemaCfdi);
+                    xmlReaderSettings.Schemas.Add(sNamespaceTimbre, sEsquemaTimbre);
                     xmlReaderSettings.ValidationType = System.Xml.ValidationType.Schema;
                     xmlReaderSettings.ValidationEventHandler += OnValidationError;
                     xmlReader = System.Xml.XmlReader.Create(sArchivoCfdXml, xmlReaderSettings);
@@ -249,13 +238,11 @@ namespace DescargaSAT33
                     result = bValidacionXml;
                     while (xmlReader.Read())
                     {
-                        bool flag;
                         // A difference between result and the field means an error was just
                         // reported. The result is captured and the field restored to true so the
                         // next call starts clean. Reading stops at the first error, so only one
                         // error message is shown.
-                        flag = result != bValidacionXml;
-                        if (flag)
+                        if (result != bValidacionXml)
                         {
                             result = bValidacionXml;
                             bValidacionXml = true;
@@ -266,21 +253,19 @@ namespace DescargaSAT33
                 }
                 else
                 {
-                    MessageBox.Show(Conversions.ToString(Conversions.ToString("El esquema ") + text + " o el esquema ") + text3 + " para validar el comprobante no existe. Por favor, verificar que existe o validarlo en el portal del SAT", "Atención", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show("El esquema " + sEsquemaCfdi + " o el esquema " + sEsquemaTimbre + " para validar el comprobante no existe. Por favor, verificar que existe o validarlo en el portal del SAT", "Atención", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
             }
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2;
-                ex2 = ex;
                 // A file that cannot be read is not valid, and its reader is closed here.
                 result = false;
                 if (xmlReader != null)
                 {
                     xmlReader.Close();
                 }
-                MessageBox.Show(ex2.Message, "Atención", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                MessageBox.Show(ex.Message, "Atención", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 ProjectData.ClearProjectError();
             }
             return result;
