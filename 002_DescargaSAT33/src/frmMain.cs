@@ -107,14 +107,14 @@ namespace DescargaSAT33
             string selectedPath = folderBrowserDialog.SelectedPath;
             // Cancelling the dialog leaves SelectedPath empty, which lands in the "no folder
             // selected" branch.
-            if (Operators.CompareString(selectedPath.Trim(), "", false) != 0)
+            if (selectedPath.Trim() != "")
             {
                 foreach (HtmlElement item in htmlElementCollection)
                 {
                     string attribute = item.GetAttribute("id");
                     // The collection may also contain elements that only share the name. Only an
                     // exact, case-sensitive id of "BtnDescarga" is treated as a download button.
-                    if (Operators.CompareString(attribute, "BtnDescarga", false) != 0)
+                    if (attribute != "BtnDescarga")
                     {
                         continue;
                     }
@@ -161,11 +161,9 @@ namespace DescargaSAT33
                     {
                         webClient.DownloadFile(enlace, selectedPath + "\\CFDIV33_" + indice.ToString() + ".xml");
                     }
-                    catch (WebException ex)
+                    catch (WebException)
                     {
-                        ProjectData.SetProjectError(ex);
                         checked { numFallidas++; }
-                        ProjectData.ClearProjectError();
                     }
                     checked { indice++; }
                 }
@@ -258,7 +256,6 @@ namespace DescargaSAT33
             }
             catch (Exception ex)
             {
-                ProjectData.SetProjectError(ex);
                 // A file that cannot be read is not valid, and its reader is closed here.
                 result = false;
                 if (xmlReader != null)
@@ -266,7 +263,6 @@ namespace DescargaSAT33
                     xmlReader.Close();
                 }
                 MessageBox.Show(ex.Message, "Atención", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                ProjectData.ClearProjectError();
             }
             return result;
         }
