@@ -69,8 +69,8 @@ namespace DescargaSAT33
         [AccessedThroughProperty("btnConsultar")]
         private ComponentFactory.Krypton.Toolkit.ButtonSpecAny _btnConsultar;
 
-        [AccessedThroughProperty("ButtonSpecAny1")]
-        private ComponentFactory.Krypton.Toolkit.ButtonSpecAny _ButtonSpecAny1;
+        [AccessedThroughProperty("btnDescargar")]
+        private ComponentFactory.Krypton.Toolkit.ButtonSpecAny _btnDescargar;
 
         [DebuggerNonUserCode()]
         public frmMain()
@@ -84,7 +84,7 @@ namespace DescargaSAT33
         /// <summary>
         /// Collects the recovery links for every download button on the current results page, shows
         /// them in lst, then saves each one as XML into a folder the user picks. It is wired to
-        /// ButtonSpecAny1 ("3.- Descargar XMLs").
+        /// btnDescargar ("3.- Descargar XMLs").
         /// </summary>
         private void btnDescargar_Click(object sender, EventArgs e)
         {
@@ -320,7 +320,7 @@ namespace DescargaSAT33
             this.txtWww = new ComponentFactory.Krypton.Toolkit.KryptonTextBox();
             this.btnEntrarSAT = new ComponentFactory.Krypton.Toolkit.ButtonSpecAny();
             this.btnConsultar = new ComponentFactory.Krypton.Toolkit.ButtonSpecAny();
-            this.ButtonSpecAny1 = new ComponentFactory.Krypton.Toolkit.ButtonSpecAny();
+            this.btnDescargar = new ComponentFactory.Krypton.Toolkit.ButtonSpecAny();
             ((System.ComponentModel.ISupportInitialize)(this.pnlTip)).BeginInit();
             this.pnlTip.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.grpDescripcion)).BeginInit();
@@ -515,7 +515,7 @@ namespace DescargaSAT33
             this.txtWww.ButtonSpecs.AddRange(new ComponentFactory.Krypton.Toolkit.ButtonSpecAny[] {
             this.btnEntrarSAT,
             this.btnConsultar,
-            this.ButtonSpecAny1});
+            this.btnDescargar});
             this.txtWww.InputControlStyle = ComponentFactory.Krypton.Toolkit.InputControlStyle.Ribbon;
             this.txtWww.Location = new System.Drawing.Point(8, 8);
             this.txtWww.MaxLength = 100;
@@ -538,13 +538,13 @@ namespace DescargaSAT33
             this.btnConsultar.Orientation = ComponentFactory.Krypton.Toolkit.PaletteButtonOrientation.Inherit;
             this.btnConsultar.Text = "2.- Consultar CFDIs";
             this.btnConsultar.UniqueName = "94BEE747EDB6483794BEE747EDB64837";
-            // ButtonSpecAny1
-            this.ButtonSpecAny1.Edge = ComponentFactory.Krypton.Toolkit.PaletteRelativeEdgeAlign.Inherit;
-            this.ButtonSpecAny1.ExtraText = "";
-            this.ButtonSpecAny1.Image = global::DescargaSAT33.My.Resources.Resources.sym28c_24;
-            this.ButtonSpecAny1.Orientation = ComponentFactory.Krypton.Toolkit.PaletteButtonOrientation.Inherit;
-            this.ButtonSpecAny1.Text = "3.- Descargar XMLs";
-            this.ButtonSpecAny1.UniqueName = "B0DEFB71ED044EB2B0DEFB71ED044EB2";
+            // btnDescargar
+            this.btnDescargar.Edge = ComponentFactory.Krypton.Toolkit.PaletteRelativeEdgeAlign.Inherit;
+            this.btnDescargar.ExtraText = "";
+            this.btnDescargar.Image = global::DescargaSAT33.My.Resources.Resources.sym28c_24;
+            this.btnDescargar.Orientation = ComponentFactory.Krypton.Toolkit.PaletteButtonOrientation.Inherit;
+            this.btnDescargar.Text = "3.- Descargar XMLs";
+            this.btnDescargar.UniqueName = "B0DEFB71ED044EB2B0DEFB71ED044EB2";
             // frmMain
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
@@ -666,19 +666,14 @@ namespace DescargaSAT33
                 // These designer-style setters move the event handler from the old control to the
                 // new one. Replacing the control never leaves a handler on a discarded instance,
                 // and it never attaches the handler twice.
-                WebBrowserDocumentCompletedEventHandler value2;
-                WebBrowser wbSAT = this._wbSAT;
-                wbSAT = this._wbSAT;
-                value2 = wbSAT_DocumentCompleted;
-                if (wbSAT != null)
+                if (_wbSAT != null)
                 {
-                    wbSAT.DocumentCompleted -= value2;
+                    _wbSAT.DocumentCompleted -= wbSAT_DocumentCompleted;
                 }
                 _wbSAT = value;
-                wbSAT = this._wbSAT;
-                if (wbSAT != null)
+                if (_wbSAT != null)
                 {
-                    wbSAT.DocumentCompleted += value2;
+                    _wbSAT.DocumentCompleted += wbSAT_DocumentCompleted;
                 }
             }
         }
@@ -754,19 +749,14 @@ namespace DescargaSAT33
             [MethodImpl(MethodImplOptions.Synchronized)]
             set
             {
-                PaintEventHandler value2;
-                ComponentFactory.Krypton.Toolkit.KryptonHeaderGroup hdrTop = this._hdrTop;
-                hdrTop = this._hdrTop;
-                value2 = hdrTop_Paint;
-                if (hdrTop != null)
+                if (_hdrTop != null)
                 {
-                    hdrTop.Paint -= value2;
+                    _hdrTop.Paint -= hdrTop_Paint;
                 }
                 _hdrTop = value;
-                hdrTop = this._hdrTop;
-                if (hdrTop != null)
+                if (_hdrTop != null)
                 {
-                    hdrTop.Paint += value2;
+                    _hdrTop.Paint += hdrTop_Paint;
                 }
             }
         }
@@ -812,20 +802,15 @@ namespace DescargaSAT33
             [MethodImpl(MethodImplOptions.Synchronized)]
             set
             {
-                EventHandler value2;
-                ComponentFactory.Krypton.Toolkit.ButtonSpecAny btnEntrarSAT = this._btnEntrarSAT;
-                btnEntrarSAT = this._btnEntrarSAT;
                 // The "1.- Entrar al SAT" button gets its Click handler only through this setter.
-                value2 = btnEntrarSAT_Click;
-                if (btnEntrarSAT != null)
+                if (_btnEntrarSAT != null)
                 {
-                    btnEntrarSAT.Click -= value2;
+                    _btnEntrarSAT.Click -= btnEntrarSAT_Click;
                 }
                 _btnEntrarSAT = value;
-                btnEntrarSAT = this._btnEntrarSAT;
-                if (btnEntrarSAT != null)
+                if (_btnEntrarSAT != null)
                 {
-                    btnEntrarSAT.Click += value2;
+                    _btnEntrarSAT.Click += btnEntrarSAT_Click;
                 }
             }
         }
@@ -860,32 +845,27 @@ namespace DescargaSAT33
             }
         }
 
-        internal virtual ComponentFactory.Krypton.Toolkit.ButtonSpecAny ButtonSpecAny1
+        internal virtual ComponentFactory.Krypton.Toolkit.ButtonSpecAny btnDescargar
         {
             [DebuggerNonUserCode()]
             get
             {
-                return _ButtonSpecAny1;
+                return _btnDescargar;
             }
             [DebuggerNonUserCode()]
             [MethodImpl(MethodImplOptions.Synchronized)]
             set
             {
-                EventHandler value2;
-                ComponentFactory.Krypton.Toolkit.ButtonSpecAny ButtonSpecAny = this._ButtonSpecAny1;
-                ButtonSpecAny = this._ButtonSpecAny1;
-                // Assigning ButtonSpecAny1 is what connects the "3.- Descargar XMLs" button to
+                // Assigning btnDescargar is what connects the "3.- Descargar XMLs" button to
                 // btnDescargar_Click. No other shown code wires that handler.
-                value2 = btnDescargar_Click;
-                if (ButtonSpecAny != null)
+                if (_btnDescargar != null)
                 {
-                    ButtonSpecAny.Click -= value2;
+                    _btnDescargar.Click -= btnDescargar_Click;
                 }
-                _ButtonSpecAny1 = value;
-                ButtonSpecAny = this._ButtonSpecAny1;
-                if (ButtonSpecAny != null)
+                _btnDescargar = value;
+                if (_btnDescargar != null)
                 {
-                    ButtonSpecAny.Click += value2;
+                    _btnDescargar.Click += btnDescargar_Click;
                 }
             }
         }
