@@ -40,7 +40,7 @@ namespace sat_ws
                 foreach (string packageId in packages)
                 {
                     System.IO.Stream retorno = null;
-                    sat_ws.Downloader.RespuestaDescargaMasivaTerceros DescargaMetadataResultado = servicio.Descargar(this.Request(packageId.ToString(), RutaPFX, Contraseña, RFCEmisor), out retorno );
+                    sat_ws.Downloader.RespuestaDescargaMasivaTerceros DescargaMetadataResultado = servicio.Descargar(this.Request(packageId, RutaPFX, Contraseña, RFCEmisor), out retorno );
 
                     // Only code "5000" leads to saving the file. Any other code stores state "3"
                     // with the service message.
@@ -64,9 +64,7 @@ namespace sat_ws
         /// </summary>
         private sat_ws.Downloader.PeticionDescargaMasivaTerceros Request(string packageId,  string RutaPFX, string Contraseña, string RFCEmisor)
         {
-            String path = RutaPFX;
-            String password = Contraseña;
-            Signer sig = new Signer(path, password);
+            Signer sig = new Signer(RutaPFX, Contraseña);
 
             sat_ws.Downloader.PeticionDescargaMasivaTerceros peticion = new sat_ws.Downloader.PeticionDescargaMasivaTerceros()
             {
